@@ -1,6 +1,7 @@
 using System;
 using System.Reflection;
 using System.IO;
+using System.Linq;
 using System.CodeDom.Compiler;
 using System.Windows.Forms;
 using Microsoft.CSharp;
@@ -37,7 +38,11 @@ namespace Subassembly
             // A proxy that exists with no template next to the executable is loaded as it is,
             // never rebuilt.
             if (!File.Exists(proxyModuleFilename))
+            {
+                if (!File.Exists(templateSourceFile))
+                    return; // Nothing else we can do
                 needCompile = true;
+            }
             else if (File.Exists(templateSourceFile))
             {
                 // If the template is update, needs re-compile
@@ -48,8 +53,6 @@ namespace Subassembly
                 if (dtProxyMod < dtTemplate)
                     needCompile = true;
             }
-            else
-                return; // Nothing else we can do
 
             if (needCompile)
             {
@@ -131,9 +134,7 @@ namespace Subassembly
                 // Loading errors ...
                 if (results.Errors.HasErrors)
                 {
-                    // Errors.ToString gives the collection's type name, not the individual
-                    // compiler messages.
-                    throw new System.ApplicationException("Failed to compile assembly from source!" + results.Errors.ToString());
+                    throw new System.ApplicationException("Failed to compile assembly from source!" + Environment.NewLine + string.Join(Environment.NewLine, results.Errors.Cast<CompilerError>()));
                 }
             }
         }

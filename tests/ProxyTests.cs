@@ -70,5 +70,37 @@ namespace Tests
             Run(out output, "Draw");
             Assert.Equal("changed Draw" + Subassembly + "\n", output);
         }
+
+        [Fact]
+        public void AProxyWithNoTemplateIsLoadedAsItIs()
+        {
+            string output;
+            Run(out output, "Draw");
+            File.Delete(template);
+            Assert.Equal(0, Run(out output, "GetLogicalNames"));
+            Assert.Equal("GetLogicalNames" + Subassembly + "\n", output);
+        }
+
+        [Fact]
+        public void WithNeitherProxyNorTemplateCallsFail()
+        {
+            string output;
+            File.Delete(template);
+            Assert.NotEqual(0, Run(out output, "Draw"));
+            Assert.Contains("NullReferenceException", output);
+            Assert.False(File.Exists(proxy));
+        }
+
+        [Fact]
+        public void ABrokenTemplateFailsWithItsCompilerErrorsAndLeavesNoProxy()
+        {
+            string output;
+            Run(out output, "Draw");
+            File.WriteAllText(template, "not C#");
+            File.SetLastWriteTime(template, File.GetLastWriteTime(proxy).AddHours(1));
+            Assert.NotEqual(0, Run(out output, "Draw"));
+            Assert.Contains("error CS", output);
+            Assert.False(File.Exists(proxy));
+        }
     }
 }

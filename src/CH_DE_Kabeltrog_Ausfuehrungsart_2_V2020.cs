@@ -92,8 +92,7 @@ namespace Subassembly
 
         private static void InitializeMethods(string dllFile)
         {
-            // Any load, lookup or construction failure is swallowed; the fields keep whatever was
-            // set before the failure, possibly null.
+            // Any load, lookup or construction failure leaves the static constructor with its cause.
             try
             {
                 // Get the Assembly of ProxyDll
@@ -110,8 +109,9 @@ namespace Subassembly
 
                 _subassemblyProxy = Activator.CreateInstance(type);
             }
-            catch (Exception)
+            catch (Exception e)
             {
+                throw new System.ApplicationException("Failed to load the proxy assembly!", e);
             }
         }
 

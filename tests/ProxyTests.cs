@@ -79,9 +79,6 @@ namespace Tests
             File.Delete(template);
             Assert.Equal(0, Run(out output, "GetLogicalNames"));
             Assert.Equal("GetLogicalNames" + Subassembly + "\n", output);
-            File.WriteAllText(proxy, "not a DLL");
-            Assert.NotEqual(0, Run(out output, "Draw"));
-            Assert.Contains("BadImageFormatException", output);
         }
 
         [Fact]

@@ -27,8 +27,8 @@ namespace Subassembly
         /// </summary>
         static CH_DE_Kabeltrog_Ausfuehrungsart_2_V2020()
         {
-            string assemblyFilenameInSDL2 = Assembly.GetExecutingAssembly().Location;
-            string localFolderOfProxy = Path.GetDirectoryName(assemblyFilenameInSDL2);
+            string assemblyFilename = Assembly.GetExecutingAssembly().Location;
+            string localFolderOfProxy = Path.GetDirectoryName(assemblyFilename);
             string proxyModuleFilename = Path.Combine(localFolderOfProxy, string.Concat("ab6dbcfe74704e15bf2e844e5e11ccca", "_Proxy.dll"));
 
             string localFolderOfExecutable = Path.GetDirectoryName(Application.ExecutablePath);
